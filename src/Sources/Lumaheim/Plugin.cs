@@ -46,7 +46,7 @@ public sealed class Plugin : BaseUnityPlugin
         }
         catch (Exception exception)
         {
-            harmony.UnpatchSelf();
+            harmony.UnpatchAll(Id);
             Logger.LogError($"Lumaheim could not attach to this Valheim version: {exception}");
         }
     }
@@ -77,6 +77,6 @@ public sealed class Plugin : BaseUnityPlugin
 
     private void OnDestroy()
     {
-        harmony?.UnpatchSelf(); Grading.ReleaseAll(); Session?.Cancel(); Instance = null;
+        harmony?.UnpatchAll(Id); Grading.ReleaseAll(); Session?.Cancel(); Instance = null;
     }
 }
