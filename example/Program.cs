@@ -51,10 +51,10 @@ for (string line; (line = Console.ReadLine()?.Trim()) != null && line != "quit";
         case "show": Show(); break;
         case "set":
             var at = argument.LastIndexOf(' ');
-            var target = at > 0 ? Find(argument[..at]) : null;
-            if (!target || !target.GetComponent<Slider>()) { Console.WriteLine("No slider titled " + (at > 0 ? argument[..at] : argument)); break; }
-            if (target.GetComponent<Slider>().interactable) { EventSystem.current.SetSelectedGameObject(target); target.GetComponent<Slider>().value = float.Parse(argument[(at + 1)..], CultureInfo.InvariantCulture); }
-            Console.WriteLine(Row(target)); break;
+            var slider = at > 0 ? Find(argument[..at])?.GetComponent<Slider>() : null;
+            if (!slider || !float.TryParse(argument[(at + 1)..], NumberStyles.Float, CultureInfo.InvariantCulture, out var number)) { Console.WriteLine("Usage: set TITLE N, where TITLE is a slider's label"); break; }
+            if (slider.interactable) { EventSystem.current.SetSelectedGameObject(slider.gameObject); slider.value = number; }
+            Console.WriteLine(Row(slider.gameObject)); break;
         case "click":
             var button = Find(argument)?.GetComponent<Button>();
             if (!button) { Console.WriteLine("No button " + argument); break; }
