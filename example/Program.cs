@@ -24,7 +24,7 @@ string Row(GameObject row) => row.GetComponent<Slider>() is { } slider
     ? $"{Text(slider)}: {Text(row.transform.Find("Info"))}{(slider.interactable ? "" : " [disabled]")}"
     : row.GetComponent<Button>() ? $"[{Text(row.transform)}]" : Text(row.transform);
 Transform List() => dialog.GetComponentInChildren<GraphicsSettings>(true).m_qualitySliderPrefab.transform.parent;
-IEnumerable<GameObject> Rows() => Enumerable.Range(0, List().childCount).Select(i => List().GetChild(i).gameObject).Where(row => row.activeSelf);
+IEnumerable<GameObject> Rows() { var list = List(); return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).gameObject).Where(row => row.activeSelf); }
 GameObject Find(string text) => Rows().FirstOrDefault(row => Text(row.transform) == text);
 string Dof(DepthOfField d) => string.Format(CultureInfo.InvariantCulture, "focal length {0:0.##}, focus range {1:0.###}, max blur {2:0.##}, foreground blur {3}, samples {4}, high resolution {5}",
     d.focalLength, d.focalSize, d.maxBlurSize, d.nearBlur, d.blurSampleCount, d.highResolution);
