@@ -27,14 +27,14 @@ public sealed class Plugin : BaseUnityPlugin
         exposure = Bind("Exposure", 0f, -2f, 2f, "Exposure compensation in stops. +1 doubles exposure; 0 is unchanged.");
         contrast = Bind("Contrast", 1f, .5f, 1.5f, "Contrast multiplier. 1 preserves the game's contrast.");
         saturation = Bind("Saturation", 1f, 0f, 2f, "Colour intensity multiplier. 0 is monochrome; 1 preserves the game.");
-        var first = VideoValues.Default.ToArray();
+        var defaults = VideoValues.Default.ToArray();
         var names = new[] { "Warmth", "Tint", "DofMode", "FocusDistance", "FocusRange", "BlurStrength", "Foreground", "Quality", "ShadowDetail", "HighlightDetail" };
         advanced = new ConfigEntry<float>[names.Length];
         var current = VideoValues.Default.ToArray();
         current[0] = gamma.Value; current[1] = exposure.Value; current[2] = contrast.Value; current[3] = saturation.Value;
         for (int i = 0; i < names.Length; i++)
         {
-            advanced[i] = Bind(names[i], first[i + 4], VideoValues.Minimum[i + 4], VideoValues.Maximum[i + 4], "Beta visual setting. DOF mode: 0=Game, 1=Automatic, 2=Manual. Native DOF toggle remains authoritative.");
+            advanced[i] = Bind(names[i], defaults[i + 4], VideoValues.Minimum[i + 4], VideoValues.Maximum[i + 4], "Beta visual setting. DOF mode: 0=Game, 1=Automatic, 2=Manual. Native DOF toggle remains authoritative.");
             current[i + 4] = advanced[i].Value;
         }
         Session = new VideoSession(VideoValues.FromArray(current));
@@ -42,7 +42,7 @@ public sealed class Plugin : BaseUnityPlugin
         try
         {
             harmony.PatchAll(typeof(Plugin).Assembly);
-            Logger.LogInfo("Lumaheim 0.2.0: native Graphics controls ready.");
+            Logger.LogInfo($"Lumaheim {Version}: native Graphics controls ready.");
         }
         catch (Exception exception)
         {
