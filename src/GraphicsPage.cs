@@ -360,7 +360,7 @@ internal static class AccessibilityDofChangedPatch
 internal static class PagePatch
 {
     private static void Postfix(GraphicsSettings __instance, GameObject ___m_qualitySliderPrefab,
-        GuiButton ___m_testResolutionButton, System.Collections.Generic.List<Slider> ___m_dynamicQualitySliders)
+        GuiButton ___m_testResolutionButton, List<Slider> ___m_dynamicQualitySliders)
     {
         try { GraphicsPage.Attach(__instance, ___m_qualitySliderPrefab, ___m_testResolutionButton, ___m_dynamicQualitySliders); }
         catch (Exception e) { Plugin.Report(e); }

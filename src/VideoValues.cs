@@ -68,7 +68,7 @@ namespace Lumaheim
             var numbers = new float[parts.Length];
             for (int i = 0; i < numbers.Length; i++)
             {
-                if (!float.TryParse(parts[i], System.Globalization.NumberStyles.Float,
+                if (!float.TryParse(parts[i], NumberStyles.Float,
                         CultureInfo.InvariantCulture, out numbers[i]) || float.IsNaN(numbers[i]) || float.IsInfinity(numbers[i])
                     || numbers[i] < VideoValues.Minimum[i] || numbers[i] > VideoValues.Maximum[i]) return false;
             }
