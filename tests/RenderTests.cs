@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Lumaheim.Tests;
 
-public sealed class RenderJobTests : GameTest
+public sealed class RenderTests : GameTest
 {
     private ColorGradingComponent Grading => World.GetComponent<ColorGradingComponent>();
     private DepthOfField Effect => World.GetComponent<DepthOfField>();

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Lumaheim.Tests;
 
-public sealed class SettingsJobTests : GameTest
+public sealed class SettingsPageTests : GameTest
 {
     [Fact]
     public void LoadStartsFromTheSavedValuesInRangeAndPatchesTheGame()
